@@ -84,19 +84,15 @@ namespace EVBERO.CommissionEngine.Plugins.DataManager.OrderHistoryEventStore
                     result.ResultBag.ContextData.Add(Constant.Plugin_Process_Status_Faild_Reason, "Empty Commission and Event Data");
                 }
 
-                // Seconds and Milliseconds are components, not totals: 65.2 seconds logs as S:5
-                // MS:200.
                 TimeSpan ESEndDate = DateTime.Now - ESStartDate;
-                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? "", LogType.Info, $"Log Time Performance ESEndDate S:{ESEndDate.Seconds} MS: {ESEndDate.Milliseconds}"
+                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? "", LogType.Info, $"Log Time Performance ESEndDate S:{(int)ESEndDate.TotalSeconds} MS: {ESEndDate.Milliseconds}"
                   , "");
             }
             catch (Exception exp)
             {
 
-                // Keys added earlier in the try would make these Add calls throw on a duplicate
-                // key.
-                result.ResultBag.ContextData.Add(Constant.Plugin_Process_Status, Constant.Plugin_Process_Status_Faild);
-                result.ResultBag.ContextData.Add(Constant.Plugin_Process_Status_Faild_Reason, exp.Message);
+                result.ResultBag.ContextData[Constant.Plugin_Process_Status] = Constant.Plugin_Process_Status_Faild;
+                result.ResultBag.ContextData[Constant.Plugin_Process_Status_Faild_Reason] = exp.Message;
             }
 
 

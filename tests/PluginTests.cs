@@ -63,14 +63,33 @@ public class PluginTests
         Assert.False(bag.ContainsKey(Constant.Plugin_Process_Key_CommissionDataStore));
     }
 
-    class FailingUnitOfWork : IUnitOfWork
+    [Fact]
+    public async Task ALogThatThrowsAfterSavingFailsInsteadOfThrowing()
+    {
+        var bag = await Run(new FailingUnitOfWork(failCommit: false), "[{\"ID\":0}]");
+
+        Assert.Equal(Constant.Plugin_Process_Status_Faild, bag[Constant.Plugin_Process_Status]);
+        Assert.Equal("log failed", bag[Constant.Plugin_Process_Status_Faild_Reason]);
+    }
+
+    class FailingUnitOfWork : IUnitOfWork, ILogRepository
     {
         readonly InMemoryUnitOfWork store = new InMemoryUnitOfWork();
+        readonly bool failCommit;
+
+        public FailingUnitOfWork(bool failCommit = true)
+        {
+            this.failCommit = failCommit;
+        }
 
         public IMasterDataRepository MasterData => store;
 
-        public ILogRepository Logs => store;
+        public ILogRepository Logs => this;
 
-        public Task<int> CompleteAsync() => throw new InvalidOperationException("commit failed");
+        public string? SourceName => null;
+
+        public Task<int> CompleteAsync() => failCommit ? throw new InvalidOperationException("commit failed") : store.CompleteAsync();
+
+        public Task LogToDb(string source, LogType logType, string message, string details) => throw new InvalidOperationException("log failed");
     }
 }
