@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using AutoMapper;
 using EVBERO.CommissionEngine.Common.DataContract;
-using EVBERO.CommissionEngine.Core.Domain;
 using EVBERO.CommissionEngine.Core.Persistence;
 using EVBERO.CommissionEngine.Core.Persistence.Interfaces;
 using EVBERO.CommissionEngine.Plugins.DataManager.OrderHistoryEventStore;
