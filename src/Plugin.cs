@@ -56,7 +56,7 @@ namespace EVBERO.CommissionEngine.Plugins.DataManager.OrderHistoryEventStore
                 DateTime ESStartDate = DateTime.Now;
                 // Expects the previous step's output to hold a JSON array under the events key; a
                 // missing key or malformed JSON throws and is reported as a failure below.
-                List<MasterDatum>? lstCommissionData = (List<MasterDatum>?)JsonConvert.DeserializeObject<List<MasterDatum>>(((dynamic)adapterDataBag[Constant.Previous_Plugin_Input])[Constant.Plugin_Process_Key_EventsData]);
+                List<MasterDatum>? lstCommissionData = JsonConvert.DeserializeObject<List<MasterDatum>>(((dynamic)adapterDataBag[Constant.Previous_Plugin_Input])[Constant.Plugin_Process_Key_EventsData]);
                 if (lstCommissionData != null && lstCommissionData.Count > 0)
                 {
 
