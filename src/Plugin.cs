@@ -68,9 +68,9 @@ namespace EVBERO.CommissionEngine.Plugins.DataManager.OrderHistoryEventStore
 
                     // IDs are read after CompleteAsync so that store-assigned keys are present;
                     // records still holding zero or a negative ID are dropped.
-                    List<long> activationCommissionDataID = lstCommissionData.Where(x => x.ID > 0)
+                    List<long> commissionDataIDs = lstCommissionData.Where(x => x.ID > 0)
                                     .Select(x => x.ID).ToList();
-                    string jsonString = JsonConvert.SerializeObject(activationCommissionDataID);
+                    string jsonString = JsonConvert.SerializeObject(commissionDataIDs);
                     result.ResultBag.ContextData.Add(Constant.Plugin_Process_Key_CommissionDataStore, jsonString);
 
                     result.ResultBag.ContextData.Add(Constant.Plugin_Process_Status, Constant.Plugin_Process_Status_Success);
@@ -84,8 +84,8 @@ namespace EVBERO.CommissionEngine.Plugins.DataManager.OrderHistoryEventStore
                     result.ResultBag.ContextData.Add(Constant.Plugin_Process_Status_Faild_Reason, "Empty Commission and Event Data");
                 }
 
-                TimeSpan ESEndDate = DateTime.Now - ESStartDate;
-                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? "", LogType.Info, $"Log Time Performance ESEndDate S:{(int)ESEndDate.TotalSeconds} MS: {ESEndDate.Milliseconds}"
+                TimeSpan ESElapsed = DateTime.Now - ESStartDate;
+                await unitOfWork.Logs.LogToDb(unitOfWork.Logs.SourceName ?? "", LogType.Info, $"Log Time Performance ESEndDate S:{(int)ESElapsed.TotalSeconds} MS: {ESElapsed.Milliseconds}"
                   , "");
             }
             catch (Exception exp)
